@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+using System.CodeDom.Compiler;
+
+namespace Feedback.Properties
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
+    internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
+    {
+        public static Settings Default
+        {
+            get
+            {
+                return Settings.defaultInstance;
+            }
+        }
+
+        public Settings()
+        {
+        }
+
+        private static Settings defaultInstance = ((Settings)global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings()));
+    }
+}

@@ -1,0 +1,10 @@
+namespace PRITEVEL.Controls
+{
+    public partial class batteryRed
+    {
+        public batteryRed()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace XmlViewerHPSFv2.Glyphs
+{
+  public partial class Glyph___Circle_X : UserControl
+  {
+    public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(nameof (Color), typeof (string), typeof (Glyph___Circle_X));
+
+    public string Color
+    {
+      get => (string) this.GetValue(Glyph___Circle_X.ColorProperty);
+      set => this.SetValue(Glyph___Circle_X.ColorProperty, (object) value);
+    }
+
+    public Glyph___Circle_X()
+    {
+      this.InitializeComponent();
+      this.DataContext = (object) this;
+    }
+  }
+}
