@@ -1,0 +1,15 @@
+// Stand-in for HPCF.exe, the maker's Customer Feedback program: it appends the command line it was started
+// with to the file HPCF_LOG names (else HPCF.log in the working folder), one line a start, and exits.
+using System;
+using System.IO;
+
+namespace HPCF
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            File.AppendAllText(Environment.GetEnvironmentVariable("HPCF_LOG") ?? "HPCF.log", string.Join(" ", args) + Environment.NewLine);
+        }
+    }
+}
