@@ -1748,18 +1748,6 @@ namespace BatteryTest
 
         static int Main(string[] args)
         {
-            bool ACPowerOn;
-            bool ACadapterOK;
-
-            XmlDocument[] BatteryXmlData = new XmlDocument[2];
-            BatteryData[] BatteryData = new BatteryData[2];
-            BatteryInfo[] BatteryInfo = new BatteryInfo[2];
-
-            object XmlData;
-
-            UInt32 BatteryCount;
-            UInt32 RC;
-
             Program BT = new Program();
 
             Console.CancelKeyPress += new ConsoleCancelEventHandler(delegate
@@ -1773,6 +1761,24 @@ namespace BatteryTest
                 BT.HandleTestError("One or more support DLL is not signed.", BatteryTestErrorCodes.ERROR_DLL_SIGNING);
                 return 1;
             }
+
+            return RunBatteryTest(BT, args);
+        }
+
+        // Main's steps once the support DLLs are validated
+        private static int RunBatteryTest(Program BT, string[] args)
+        {
+            bool ACPowerOn;
+            bool ACadapterOK;
+
+            XmlDocument[] BatteryXmlData = new XmlDocument[2];
+            BatteryData[] BatteryData = new BatteryData[2];
+            BatteryInfo[] BatteryInfo = new BatteryInfo[2];
+
+            object XmlData;
+
+            UInt32 BatteryCount;
+            UInt32 RC;
 
             BT.ParseCommandLineOptions(args);
 
