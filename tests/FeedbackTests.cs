@@ -39,7 +39,7 @@ namespace BatterySuite.Tests
         public void StartsHpcfWithTheBuiltParameterLine()
         {
             Assert.Equal(0, Feedback("/T 2 /L Viewer /C faq_battery"));
-            Assert.Equal("HPTCE 2 HPSF OS=Microsoft%20Windows%2010%20Pro;Region=NA;Version=0.0.0.0;Locale=en-US;GBU=UN Viewer faq_battery dark", SentLine());
+            Assert.Equal("HPCF.exe HPTCE 2 HPSF OS=Microsoft%20Windows%2010%20Pro;Region=NA;Version=0.0.0.0;Locale=en-US;GBU=UN Viewer faq_battery dark", SentLine());
         }
 
         [Fact]
@@ -47,7 +47,7 @@ namespace BatterySuite.Tests
         {
             Assert.Equal(0, Feedback("-l BatteryCheck -t 1"));
             Assert.EndsWith(" BatteryCheck 1.0 dark", SentLine());
-            Assert.StartsWith("HPTCE 1 HPSF ", SentLine());
+            Assert.StartsWith("HPCF.exe HPTCE 1 HPSF ", SentLine());
         }
 
         [Fact]

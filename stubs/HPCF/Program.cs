@@ -1,5 +1,6 @@
 // Stand-in for HPCF.exe, the maker's Customer Feedback program: it appends the command line it was started
-// with to the file HPCF_LOG names (else HPCF.log in the working folder), one line a start, and exits.
+// with (its file name, then the arguments) to the file HPCF_LOG names (else HPCF.log in the working folder),
+// one line a start, and exits. Copied under other names, it stands in for the other outside programs setup starts.
 using System;
 using System.IO;
 
@@ -9,7 +10,7 @@ namespace HPCF
     {
         static void Main(string[] args)
         {
-            File.AppendAllText(Environment.GetEnvironmentVariable("HPCF_LOG") ?? "HPCF.log", string.Join(" ", args) + Environment.NewLine);
+            File.AppendAllText(Environment.GetEnvironmentVariable("HPCF_LOG") ?? "HPCF.log", Path.GetFileName(Environment.GetCommandLineArgs()[0]) + " " + string.Join(" ", args) + Environment.NewLine);
         }
     }
 }
