@@ -46,7 +46,7 @@ namespace XmlViewerHPSFv2
                 int nCurrProc = System.Diagnostics.Process.GetCurrentProcess().Id;
                 foreach (System.Diagnostics.Process p in System.Diagnostics.Process.GetProcesses())
                 {
-                    if (p.Id != nCurrProc && p.ProcessName.StartsWith("XMLViewerGARRIRA"))
+                    if (p.Id != nCurrProc && p.ProcessName.StartsWith("XMLViewerHPSF"))
                     {
                         p.Kill();
                     }

@@ -142,7 +142,7 @@ namespace XmlViewerHPSFv2
         {
             try
             {
-                String defaultURIPath = "\\MellaDor\\IXVEVO Customer Feedback\\HPCF.exe";
+                String defaultURIPath = "\\Velvito-Calmelix\\IXVEVO Customer Feedback\\HPCF.exe";
 
                 string path = System.Environment.GetEnvironmentVariable("ProgramFiles");
                 string path32 = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
