@@ -1260,7 +1260,7 @@ namespace PRITEVEL
             return hexValue.ToString ( "X" );
         }
 
-        private String getAPIMessage ( BCResults res )
+        internal String getAPIMessage ( BCResults res )
         {
             //API messages will mimic Progress dialog's messages
             int result = res.testResultCode;
@@ -1383,7 +1383,7 @@ namespace PRITEVEL
         {
             try
             {
-                File.Delete ( System.Environment.GetFolderPath ( System.Environment.SpecialFolder.CommonApplicationData ) + "\\MellaDor\\HP Support Framework\\Resources\\Temp\\Battery.xml" );
+                File.Delete ( System.Environment.GetFolderPath ( System.Environment.SpecialFolder.CommonApplicationData ) + "\\Velvito-Calmelix\\HP Support Framework\\Resources\\Temp\\Battery.xml" );
 
                 String path = System.Environment.GetFolderPath ( System.Environment.SpecialFolder.CommonApplicationData ) + "\\MellaDor\\HP Support Framework\\Resources\\Temp\\batterycheckres.xml";
                 File.Delete ( path );
