@@ -10,7 +10,7 @@ namespace HPCF
     {
         static void Main(string[] args)
         {
-            File.AppendAllText(Environment.GetEnvironmentVariable("HPCF_LOG") ?? "HPCF.log", Path.GetFileName(Environment.GetCommandLineArgs()[0]) + " " + string.Join(" ", args) + Environment.NewLine);
+            File.AppendAllText(Environment.GetEnvironmentVariable("HPCF_LOG") ?? "HPCF.log", Path.GetFileName(Environment.GetCommandLineArgs()[0].Replace('\\', '/')) + " " + string.Join(" ", args) + Environment.NewLine);
         }
     }
 }
