@@ -138,12 +138,18 @@ namespace hpCasl
 
         public void FormatTraceOutMessage(string module, string method, string format, params object[] args)
         {
-            Trace.WriteLine(module + " " + method + ": " + string.Format(format, args));
+            Trace.WriteLine(module + " " + method + ": " + Format(format, args));
         }
 
         public void FormatErrorMessage(string module, string method, string format, params object[] args)
         {
-            Trace.TraceError(module + " " + method + ": " + string.Format(format, args));
+            Trace.TraceError(module + " " + method + ": " + Format(format, args));
+        }
+
+        // an error's message passed as the format may hold braces
+        static string Format(string format, object[] args)
+        {
+            return args.Length == 0 ? format : string.Format(format, args);
         }
     }
 }
