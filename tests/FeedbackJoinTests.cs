@@ -46,8 +46,7 @@ namespace BatterySuite.Tests
 
         static object Static(string assembly, string type, string method, params object[] args)
         {
-            return Assembly.LoadFrom(Path.Combine(Run.BuildDir, assembly)).GetType(type)
-                .GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+            return Run.Static(Assembly.LoadFrom(Path.Combine(Run.BuildDir, assembly)).GetType(type), method, args);
         }
 
         bool[] ButtonsAndFeedback()
