@@ -91,7 +91,7 @@ namespace BatterySuite.Tests
         {
             Assert.Equal(1, Field(1, "deviceInstance"));
             Assert.Equal(0x90, Field(1, "testResultCode"));
-            Assert.Null(Field(1, "designCapacity"));
+            Assert.Equal("", Field(1, "designCapacity"));
         }
 
         [Fact]
@@ -113,7 +113,9 @@ namespace BatterySuite.Tests
             Assert.Equal("4000", value("//element[@name='Battery0']/attribute[@name='DesignCapacity']"));
             Assert.Equal("2024/01/15", value("//element[@name='Battery0']/attribute[@name='ManufactureDate']"));
             Assert.Equal("01234", value("//element[@name='Battery0']/attribute[@name='satId']"));
-            Assert.Null(log.SelectSingleNode("//element[@name='Battery1']"));   // no serial number: no log data
+            Assert.Equal("90", value("//element[@name='Battery1']/attribute[@name='TestResult']"));   // no battery data: its code and slot
+            Assert.Equal("1", value("//element[@name='Battery1']/attribute[@name='SubTable']"));
+            Assert.Null(log.SelectSingleNode("//element[@name='Battery1']/attribute[@name='DesignCapacity']"));
             Assert.Equal("3JX12EA", value("//element[@name='Product']/attribute[@name='ProductNumber']"));
         }
 

@@ -7,38 +7,38 @@ namespace PRITEVEL
     // v (test variables) values in the order BatteryTest's GenerateXmlLogFile writes them.
     class BCResults
     {
-        internal string testDate;
-        internal string deviceName;
+        internal string testDate = "";
+        internal string deviceName = "";
         internal int devicesSupported;
         internal int deviceCount;
         internal int deviceInstance;
         internal int testResultCode;
-        internal string testDuration;
+        internal string testDuration = "";
 
         internal ArrayList debugProperties = new ArrayList();
         internal ArrayList testVariables = new ArrayList();
 
-        internal string designCapacity;
-        internal string fullChargeCapacity;
-        internal string remainingCapacity;
-        internal string maxError;
+        internal string designCapacity = "";
+        internal string fullChargeCapacity = "";
+        internal string remainingCapacity = "";
+        internal string maxError = "";
         internal int cycleCount;
-        internal string temperature;
-        internal string voltage;
+        internal string temperature = "";
+        internal string voltage = "";
         internal int current;
-        internal string designVoltage;
+        internal string designVoltage = "";
         internal int batteryStatus;
-        internal string cellVoltage1;
-        internal string cellVoltage2;
-        internal string cellVoltage3;
-        internal string cellVoltage4;
-        internal string serialNumber;
-        internal string manufacturerName;
-        internal string batteryCTNumber;
+        internal string cellVoltage1 = "";
+        internal string cellVoltage2 = "";
+        internal string cellVoltage3 = "";
+        internal string cellVoltage4 = "";
+        internal string serialNumber = "";
+        internal string manufacturerName = "";
+        internal string batteryCTNumber = "";
 
         internal int systemBatterySupport;
         internal int batteryCount;
-        internal string acPowerOn;
+        internal string acPowerOn = "";
         internal int chargeCapacity;
 
         // p 1-17: DesignCapacity, FullChargeCapacity, RemainingCapacity, MaxError, CycleCount, Temperature, Voltage,

@@ -32,19 +32,24 @@ namespace PRITEVEL
                 {
                     continue;
                 }
-                if ((bool)Application.Current.Properties["serviceMode"])
+                if ((bool)Application.Current.Properties["serviceMode"] && res == HCSettings.Results[0])
                 {
                     HCSettings.writeLegacyFile(res);
                 }
                 spResults.Children.Add(new TextBlock { Text = HCSettings.getAPIMessage(res), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 10, 0, 4) });
-                if (advancedMode && res.designCapacity != null)
+                if (advancedMode && res.designCapacity != "")
                 {
                     spResults.Children.Add(new TextBlock
                     {
-                        Text = "Design capacity: " + res.designCapacity + "\nFull charge capacity: " + res.fullChargeCapacity
-                            + "\nRemaining capacity: " + res.remainingCapacity + "\nCycle count: " + res.cycleCount
-                            + "\nTemperature: " + res.temperature + "\nVoltage: " + res.voltage + "\nSerial number: " + res.serialNumber
-                            + "\nManufacturer: " + res.manufacturerName + "\nResult code: 0x" + res.testResultCode.ToString("X")
+                        Text = HCSettings.getResourceTranslation("strDesignCapacity") + ": " + res.designCapacity
+                            + "\n" + HCSettings.getResourceTranslation("strFullChargeCapacity") + ": " + res.fullChargeCapacity
+                            + "\n" + HCSettings.getResourceTranslation("strRemainingCapacity") + ": " + res.remainingCapacity
+                            + "\n" + HCSettings.getResourceTranslation("strCycleCount") + ": " + res.cycleCount
+                            + "\n" + HCSettings.getResourceTranslation("strTemperature") + ": " + res.temperature
+                            + "\n" + HCSettings.getResourceTranslation("strVoltage") + ": " + res.voltage
+                            + "\n" + HCSettings.getResourceTranslation("strSerialNumber") + ": " + res.serialNumber
+                            + "\n" + HCSettings.getResourceTranslation("strManufacturer") + ": " + res.manufacturerName
+                            + "\n" + HCSettings.getResourceTranslation("strResultCode") + ": 0x" + res.testResultCode.ToString("X")
                     });
                 }
             }
