@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 namespace BatterySuite.Tests
@@ -67,6 +70,39 @@ namespace BatterySuite.Tests
             Assert.Equal(new[] { false, false, false }, ButtonsAndFeedback());
             InstallHpcf(Path.Combine(dir, "pf"), "Velvito-Calmelix");
             Assert.Equal(new[] { true, true, true }, ButtonsAndFeedback());
+        }
+
+        // setup's, Battery Check's, fenmeto's and the viewer's (topics, Feedback.exe) HP Support Framework folder
+        string[] SupportFrameworkFolders()
+        {
+            Func<string, string, object> settings = (exe, type) => FormatterServices.GetUninitializedObject(Assembly.LoadFrom(Path.Combine(Run.BuildDir, exe)).GetType(type));
+            object viewer = settings("XMLViewerHPSF.exe", "XmlViewerHPSFv2.csSettings");
+            return new[]
+            {
+                BatteryXmlFromBatteryTest.Call(settings("setup.exe", "setup.RemPrev"), "getAppPath"),
+                BatteryXmlFromBatteryTest.Call(settings("PRITEVEL.exe", "PRITEVEL.csSettings"), "getAppPath"),
+                BatteryXmlFromBatteryTest.Call(settings("fenmeto.exe", "fenmeto.csSettings"), "getAppPath"),
+                BatteryXmlFromBatteryTest.Call(viewer, "getAppPath"),
+                BatteryXmlFromBatteryTest.Call(viewer, "getDiagsAppPath"),
+            }.Cast<string>().ToArray();
+        }
+
+        [Fact]
+        public void EveryPartFindsTheSuiteInOneSupportFrameworkFolder()
+        {
+            string fallback = Path.Combine(dir, "pf86") + "\\MellaDor\\IXVEVO Support Framework\\Resources";
+            Assert.Equal(Enumerable.Repeat(fallback, 5), SupportFrameworkFolders());
+            string installed = Path.Combine(dir, "HPSF");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Wow6432Node\\MellaDor\\HPActiveSupport\\HPSF\\Diags"))
+                key.SetValue("HPSFPath", installed);
+            try
+            {
+                Assert.Equal(Enumerable.Repeat(installed, 5), SupportFrameworkFolders());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree("Software\\Wow6432Node\\MellaDor\\HPActiveSupport\\HPSF", false);
+            }
         }
 
         [Fact]

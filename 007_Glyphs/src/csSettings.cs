@@ -33,7 +33,7 @@ namespace XmlViewerHPSFv2
         {
             try
             {
-                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\GARRIRA\\Diags").GetValue("GARRIRAPath")); 
+                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPSF\\Diags").GetValue("HPSFPath")); 
             }
             catch
             {
@@ -65,7 +65,7 @@ namespace XmlViewerHPSFv2
         {
             try
             {
-                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\GARRIRA\\Diags").GetValue("GARRIRAPath"));
+                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPSF\\Diags").GetValue("HPSFPath"));
             }
             catch {
                 string path = System.Environment.GetEnvironmentVariable("programfiles");

@@ -58,7 +58,7 @@ namespace fenmeto
                 {
                     programDir = Environment.GetEnvironmentVariable ( "ProgramFiles(x86)" );
                 }
-                return programDir + "\\MellaDor\\HP Support Framework\\Resources";
+                return programDir + "\\MellaDor\\IXVEVO Support Framework\\Resources";
             }
         }
 

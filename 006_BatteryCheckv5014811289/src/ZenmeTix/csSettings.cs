@@ -138,7 +138,7 @@ namespace PRITEVEL
                 {
                     programDir = Environment.GetEnvironmentVariable ( "ProgramFiles(x86)" );
                 }
-                return programDir + "\\MellaDor\\HP Support Framework\\Resources";
+                return programDir + "\\MellaDor\\IXVEVO Support Framework\\Resources";
             }
         }
 
