@@ -14,8 +14,8 @@ namespace fenmeto
             Properties["Path"] = e.Args.Length > 0 ? e.Args[0] : "";
 
             uiMain main = new uiMain();
-            // closing the window cancels the test: the cancel window shows until the test writes cancelUI.txt
-            main.Closed += delegate { new CancelWindow().Show(); };
+            // closing the window while the test runs cancels it: the cancel window shows until the test writes cancelUI.txt
+            main.Closed += delegate { if (main.testRunning) new CancelWindow().Show(); };
             main.Show();
         }
 

@@ -26,7 +26,7 @@ namespace fenmeto
         private ArrayList watchers = new ArrayList();
         static string tempLocation = System.Environment.GetEnvironmentVariable("temp");
         string progPath = tempLocation + @"\HPSADiags\";
-        bool testRunning = true;
+        internal bool testRunning = true;
         string lnk1Redirect = "";
         string lnk2Redirect = "";
         string helpRedirect = "";
