@@ -117,6 +117,8 @@ namespace BatterySuite.Tests
             Assert.Equal("1", value("//element[@name='Battery1']/attribute[@name='SubTable']"));
             Assert.Null(log.SelectSingleNode("//element[@name='Battery1']/attribute[@name='DesignCapacity']"));
             Assert.Equal("3JX12EA", value("//element[@name='Product']/attribute[@name='ProductNumber']"));
+            object reported = BatteryXmlFromBatteryTest.Call(settings, "getBatteryDataObject", Result(1));   // the report's too
+            Assert.Equal("90", reported.GetType().GetProperty("TestResult").GetValue(reported));
         }
 
         [Fact]
