@@ -26,15 +26,17 @@ namespace PRITEVEL
             HCSettings.logOnly();
             HCSettings.logAndReport(0);
 
+            // service mode's result file holds the first result
+            if ((bool)Application.Current.Properties["serviceMode"] && HCSettings.Results[0] != null)
+            {
+                HCSettings.writeLegacyFile(HCSettings.Results[0]);
+            }
+
             foreach (BCResults res in HCSettings.Results)
             {
                 if (res == null)
                 {
                     continue;
-                }
-                if ((bool)Application.Current.Properties["serviceMode"] && res == HCSettings.Results[0])
-                {
-                    HCSettings.writeLegacyFile(res);
                 }
                 spResults.Children.Add(new TextBlock { Text = HCSettings.getAPIMessage(res), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 10, 0, 4) });
                 if (advancedMode && res.designCapacity != "")
