@@ -26,23 +26,13 @@ namespace BatterySuite.Tests
             BatteryTestTests.BatteryTest(dir, input, "run", out output);
 
             object settings = New("PRITEVEL.csSettings");
-            Call(settings, "loadTestResultsXml", BatteryTestTests.BatteryXml);
+            Run.Call(settings, "loadTestResultsXml", BatteryTestTests.BatteryXml);
             Results = (Array)settings.GetType().GetProperty("Results").GetValue(settings);
         }
 
         internal object New(string type)
         {
             return Activator.CreateInstance(Pritevel.GetType(type), true);
-        }
-
-        internal static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        internal static object Field(object target, string field)
-        {
-            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
     }
 
@@ -64,7 +54,7 @@ namespace BatterySuite.Tests
 
         object Field(int i, string field)
         {
-            return BatteryXmlFromBatteryTest.Field(Result(i), field);
+            return Run.Field(Result(i), field);
         }
 
         [Fact]
@@ -99,13 +89,13 @@ namespace BatterySuite.Tests
         {
             object settings = written.New("PRITEVEL.csSettings");
             Array data = Array.CreateInstance(written.Pritevel.GetType("PRITEVEL.internalBatteryData"), 2);
-            data.SetValue(BatteryXmlFromBatteryTest.Call(settings, "getInternalBatteryDataObject", Result(0)), 0);
-            data.SetValue(BatteryXmlFromBatteryTest.Call(settings, "getInternalBatteryDataObject", Result(1)), 1);
+            data.SetValue(Run.Call(settings, "getInternalBatteryDataObject", Result(0)), 0);
+            data.SetValue(Run.Call(settings, "getInternalBatteryDataObject", Result(1)), 1);
             string logs = "/usr", prefix = "share\\MellaDor\\HP Support Framework\\Logs\\Application\\BatteryCheck\\";
             foreach (string old in Directory.GetFiles(logs, prefix + "*"))
                 File.Delete(old);
 
-            BatteryXmlFromBatteryTest.Call(written.New("PRITEVEL.BCLogging"), "logBCData", data);
+            Run.Call(written.New("PRITEVEL.BCLogging"), "logBCData", data);
 
             var log = new XmlDocument();
             log.Load(new StreamReader(Directory.GetFiles(logs, prefix + "*.xml").Single()));
@@ -117,7 +107,7 @@ namespace BatterySuite.Tests
             Assert.Equal("1", value("//element[@name='Battery1']/attribute[@name='SubTable']"));
             Assert.Null(log.SelectSingleNode("//element[@name='Battery1']/attribute[@name='DesignCapacity']"));
             Assert.Equal("3JX12EA", value("//element[@name='Product']/attribute[@name='ProductNumber']"));
-            object reported = BatteryXmlFromBatteryTest.Call(settings, "getBatteryDataObject", Result(1));   // the report's too
+            object reported = Run.Call(settings, "getBatteryDataObject", Result(1));   // the report's too
             Assert.Equal("90", reported.GetType().GetProperty("TestResult").GetValue(reported));
         }
 
@@ -127,7 +117,7 @@ namespace BatterySuite.Tests
             object settings = written.New("PRITEVEL.csSettings");
             object battery = written.New("PRITEVEL.BCResults");
             Action<string, object> set = (field, v) => battery.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(battery, v);
-            Func<DateTime> made = () => (DateTime)BatteryXmlFromBatteryTest.Call(settings, "getBatteryManufactureDate", battery);
+            Func<DateTime> made = () => (DateTime)Run.Call(settings, "getBatteryManufactureDate", battery);
 
             set("serialNumber", "01234 2024/01/15");
             Assert.Equal(new DateTime(2024, 1, 15), made());
@@ -135,14 +125,14 @@ namespace BatterySuite.Tests
             Assert.Equal(new DateTime(2023, 3, 9), made());
             set("serialNumber", "01234 2023-03-09");
             Assert.Equal(new DateTime(1, 1, 1), made());
-            Assert.Equal(false, BatteryXmlFromBatteryTest.Call(settings, "canBeSpare", battery));
+            Assert.Equal(false, Run.Call(settings, "canBeSpare", battery));
 
             set("serialNumber", "01234 " + DateTime.Now.AddDays(-100).ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture));
             set("cycleCount", 50);
             set("chargeCapacity", 81);
-            Assert.Equal(true, BatteryXmlFromBatteryTest.Call(settings, "canBeSpare", battery));
+            Assert.Equal(true, Run.Call(settings, "canBeSpare", battery));
             set("cycleCount", 51);
-            Assert.Equal(false, BatteryXmlFromBatteryTest.Call(settings, "canBeSpare", battery));
+            Assert.Equal(false, Run.Call(settings, "canBeSpare", battery));
         }
 
         [Fact]
@@ -151,8 +141,8 @@ namespace BatterySuite.Tests
             object settings = written.New("PRITEVEL.csSettings");
             var expected = new Dictionary<int, string> { { 0, "6144" }, { 19, "6144" }, { 35, "6147" }, { 48, "6152" }, { 64, "6148" }, { 71, "6151" }, { 96, "FFFFFFFF" }, { 0x91, "FFFFFFFF" } };
             foreach (var code in expected)
-                Assert.Equal(code.Value, BatteryXmlFromBatteryTest.Call(settings, "mapResult", code.Key));
-            string properties = (string)BatteryXmlFromBatteryTest.Call(settings, "getAPIPropertiesString", Result(0));
+                Assert.Equal(code.Value, Run.Call(settings, "mapResult", code.Key));
+            string properties = (string)Run.Call(settings, "getAPIPropertiesString", Result(0));
             Assert.StartsWith("DesignCapacity=4000,FullChargeCapacity=3800,RemainingCapacity=3800,", properties);
             Assert.Contains(",BatteryACPower=1,BatterySupportedCount=1,SerialNumber=01234 2024/01/15,", properties);
         }

@@ -58,7 +58,7 @@ namespace BatterySuite.Tests
             return new[]
             {
                 (bool)Static("XMLViewerHPSF.exe", "XmlViewerHPSFv2.csSettings", "isCFAvailable"),
-                (bool)BatteryXmlFromBatteryTest.Call(fenmetoSettings, "isCFAvailable"),
+                (bool)Run.Call(fenmetoSettings, "isCFAvailable"),
                 Static("Feedback.exe", "Feedback.Program", "getCFAppPath") != null,
             };
         }
@@ -79,11 +79,11 @@ namespace BatterySuite.Tests
             object viewer = settings("XMLViewerHPSF.exe", "XmlViewerHPSFv2.csSettings");
             return new[]
             {
-                BatteryXmlFromBatteryTest.Call(settings("setup.exe", "setup.RemPrev"), "getAppPath"),
-                BatteryXmlFromBatteryTest.Call(settings("PRITEVEL.exe", "PRITEVEL.csSettings"), "getAppPath"),
-                BatteryXmlFromBatteryTest.Call(settings("fenmeto.exe", "fenmeto.csSettings"), "getAppPath"),
-                BatteryXmlFromBatteryTest.Call(viewer, "getAppPath"),
-                BatteryXmlFromBatteryTest.Call(viewer, "getDiagsAppPath"),
+                Run.Call(settings("setup.exe", "setup.RemPrev"), "getAppPath"),
+                Run.Call(settings("PRITEVEL.exe", "PRITEVEL.csSettings"), "getAppPath"),
+                Run.Call(settings("fenmeto.exe", "fenmeto.csSettings"), "getAppPath"),
+                Run.Call(viewer, "getAppPath"),
+                Run.Call(viewer, "getDiagsAppPath"),
             }.Cast<string>().ToArray();
         }
 
@@ -121,7 +121,7 @@ namespace BatterySuite.Tests
             Type type = settings.GetNestedType("CustomerFeedbackType", BindingFlags.NonPublic);
             Type launchPoint = settings.GetNestedType("CustomerFeedbackLaunchPoint", BindingFlags.NonPublic);
 
-            BatteryXmlFromBatteryTest.Call(Activator.CreateInstance(settings, true), "loadHPCustomerFeedback",
+            Run.Call(Activator.CreateInstance(settings, true), "loadHPCustomerFeedback",
                 Enum.Parse(type, "Application"), Enum.Parse(launchPoint, "Viewer"), "faq_battery");
 
             string log = Path.Combine(dir, "hpcf.log");
