@@ -115,6 +115,14 @@ namespace BatterySuite.Tests
         }
 
         [Fact]
+        public void BatteryWithoutFullChargeCapacityIsGradedByHpBLogic()
+        {
+            Battery(1)["LastFullChargeCapacity"].InnerText = "0";
+            string output = BatteryTest("run -cdm");
+            Assert.Contains("CDM_LogResult 0x47\nCDM_LogResult 0x3\n", output);
+        }
+
+        [Fact]
         public void ChargeTestWalksItsStatesAndLogsEach()
         {
             BatteryTest("run -subtest=chargetest -upperparklevel=100");
@@ -155,6 +163,8 @@ namespace BatterySuite.Tests
                 Assert.Contains("CDM_LogError " + check.Key, output);
                 Assert.Equal(1, output.Split('\n').Count(l => l.StartsWith("CDM_LogError")));
                 Assert.EndsWith("CDM_EndTest 1\n", output);
+                if (code == "831009")
+                    Assert.Equal("0 1 0 0", ChargeOverride());  // battery 0 held in forced charge through the polls
             }
         }
 

@@ -24,6 +24,7 @@ namespace BatteryTest
         private bool CDM_Mode = false;
         private bool ChargeTest = false;
         private bool ChargeControlSupported = false;
+        private bool ChargeStateHeld = false;
         private uint SystemBatterySupport = 0;
         private String TestInputFile;
         private bool TestACStatus = false;
@@ -106,6 +107,37 @@ namespace BatteryTest
         public static extern void CDM_HandleCommandLineOptions(int argc, String[] argv);
         [DllImport("HpBatteryCdm.dll", CharSet = CharSet.Unicode)]
         public static extern void CDM_EndTest(int Status);
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public uint cbStruct;
+            public String pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
 
         private void DebugPrint(String Message)
         {
@@ -244,7 +276,8 @@ namespace BatteryTest
             }
             catch (Exception ex)
             {
-                DebugPrint("Reading Test Input File threw an Exception: " + ex.Message);
+                Console.WriteLine("Reading Test Input File threw an Exception: " + ex.Message);
+                Environment.Exit(1);
                 return;
             }
 
@@ -305,7 +338,7 @@ namespace BatteryTest
                 X509Certificate cert1 = X509Certificate.CreateFromSignedFile(SignedFile);
                 if (cert1 != null)
                 {
-                    if (cert1.Subject.Contains("Velvito-Calmelix Company") && IsCertificateChainValid(cert1))
+                    if (cert1.Subject.Contains("Velvito-Calmelix Company") && IsCertificateChainValid(cert1) && IsFileSignatureValid(SignedFile))
                     {
                         DebugPrint("File " + SignedFile + " is signed by HP!");
                         return true;
@@ -335,6 +368,30 @@ namespace BatteryTest
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
             return chain.Build(cert2);
+        }
+
+        // Authenticode: the file's signature verifies against its contents (WinVerifyTrust, no UI, no revocation check)
+        private bool IsFileSignatureValid(String SignedFile)
+        {
+            WINTRUST_FILE_INFO FileInfo = new WINTRUST_FILE_INFO();
+            FileInfo.cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_FILE_INFO));
+            FileInfo.pcwszFilePath = SignedFile;
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            try
+            {
+                Marshal.StructureToPtr(FileInfo, pFile, false);
+                WINTRUST_DATA TrustData = new WINTRUST_DATA();
+                TrustData.cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+                TrustData.dwUIChoice = 2;       // WTD_UI_NONE
+                TrustData.dwUnionChoice = 1;    // WTD_CHOICE_FILE
+                TrustData.pFile = pFile;
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref TrustData) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pFile);
+            }
         }
 
         private bool ValidateSupportDlls()
@@ -642,8 +699,8 @@ namespace BatteryTest
             UInt32 RC;
             object BattData;
 
-            // Can read both batteries only if ChargeControl is supported
-            if ((BatteryCount > 1) && (ChargeControlSupported == true))
+            // Can read both batteries only if ChargeControl is supported, and not while the charge test holds its battery's state
+            if ((BatteryCount > 1) && (ChargeControlSupported == true) && (ChargeStateHeld == false))
             {
                 SetBatteryChargeState(0, ChargeControl.Normal);
                 SetBatteryChargeState(1, ChargeControl.Normal);
@@ -912,6 +969,7 @@ namespace BatteryTest
             {
                 // Read the key
                 KeyValue = rk.GetValue(szKey);
+                rk.Close();
             }
             else
             {
@@ -929,6 +987,7 @@ namespace BatteryTest
             {
                 // Write the key/value
                 rk.SetValue(szKey, KeyValue);
+                rk.Close();
                 return true;
             }
             else
@@ -1287,6 +1346,7 @@ namespace BatteryTest
                                 HandleTestError("Failed Setting Battery to Forced Discharge.", BatteryTestErrorCodes.ERROR_CHARGETEST_FORCED_DISCHARGE_FAILURE);
                                 return false;
                             }
+                            ChargeStateHeld = true;
 
                             LogFrequency = 0;
                             if (CDM_Mode == true)
@@ -1343,6 +1403,7 @@ namespace BatteryTest
                                 HandleTestError("Failed Setting Battery to Forced Discharge.", BatteryTestErrorCodes.ERROR_CHARGETEST_FORCED_DISCHARGE_FAILURE);
                                 return false;
                             }
+                            ChargeStateHeld = true;
 
                             LogFrequency = 0;
                             if (CDM_Mode == true)
@@ -1387,6 +1448,7 @@ namespace BatteryTest
                                 HandleTestError("Failed Setting Battery to Forced Discharge.", BatteryTestErrorCodes.ERROR_CHARGETEST_FORCED_DISCHARGE_FAILURE);
                                 return false;
                             }
+                            ChargeStateHeld = true;
 
                             LogFrequency = 0;
                             if (CDM_Mode == true)
@@ -1441,6 +1503,7 @@ namespace BatteryTest
                             HandleTestError("Failed Setting Battery to Forced Charge.", BatteryTestErrorCodes.ERROR_CHARGETEST_FORCED_CHARGE_FAILURE);
                             return false;
                         }
+                        ChargeStateHeld = true;
 
                         // Initialize Timeout Failure 
                         uint Last_ChargeLevel = NowChargeLevel;
@@ -1484,6 +1547,11 @@ namespace BatteryTest
                                     HandleTestError("Battery Charge Timeout.", BatteryTestErrorCodes.ERROR_CHARGETEST_CHARGE_TIMEOUT);
                                     return false;
                                 }
+                            }
+                            else
+                            {
+                                Last_ChargeLevel = NowChargeLevel;
+                                Last_ChargeTimeoutTime = DateTime.Now;
                             }
                         }
 
@@ -1597,6 +1665,7 @@ namespace BatteryTest
                             (BatteryData[bi].MultiBatteryCharge == true) &&
                             (BatteryData[bi].ChargeTempOk == true) &&
                             (BatteryData[bi].FullChargeStatus == false) &&
+                            (BatteryInfo[bi].FullChargeCapacity > 0) &&
                             (((BatteryData[bi].RemainingCapacity * 100) / BatteryInfo[bi].FullChargeCapacity) < 90))
                         {
                             if (ACadapterOK == true)
@@ -1613,7 +1682,8 @@ namespace BatteryTest
 
                         // Determine FullCharge
                         BatteryData[bi].FullCharge = false;
-                        if (((BatteryData[bi].RemainingCapacity * 100) / BatteryInfo[bi].FullChargeCapacity) > 99)
+                        if ((BatteryInfo[bi].FullChargeCapacity > 0) &&
+                            (((BatteryData[bi].RemainingCapacity * 100) / BatteryInfo[bi].FullChargeCapacity) > 99))
                             BatteryData[bi].FullCharge = true;
 
                         // Determine DeepDischarge
