@@ -41,10 +41,10 @@ namespace BatterySuite.Tests
             };
         }
 
-        string[] Setup(string args)
+        string[] Setup(string args, int exitCode = 0)
         {
             string output;
-            Assert.Equal(0, Run.Program(Path.Combine(app, "setup.exe"), args, Env(), out output, app));
+            Assert.Equal(exitCode, Run.Program(Path.Combine(app, "setup.exe"), args, Env(), out output, app));
             return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
 
@@ -64,6 +64,16 @@ namespace BatterySuite.Tests
         }
 
         [Fact]
+        public void UninstallEntryWithoutArgumentsOrWithoutQuotesRunsTheUninstaller()
+        {
+            File.WriteAllText(uninstallList, "\"" + Path.Combine(dir, "uninst.exe") + "\"");
+            Assert.Equal("uninst.exe ", Setup("-s")[0]);
+            File.Delete(log);
+            File.WriteAllText(uninstallList, Path.Combine(dir, "uninst.exe") + " /quiet\r\n");
+            Assert.Equal("uninst.exe /quiet", Setup("-s")[0]);
+        }
+
+        [Fact]
         public void SilentSetupPassesSilentOnAndGoesOnWithoutAPreviousVersion()
         {
             Assert.Equal(new[] { "BCInstall.exe -s", "install.cmd " }, Setup("/S"));
@@ -73,7 +83,7 @@ namespace BatterySuite.Tests
         public void MissingInstallerIsReportedUnlessSilent()
         {
             File.Delete(Path.Combine(app, "BCInstall.exe"));
-            Assert.Equal(new[] { "install.cmd " }, Setup("-s"));
+            Assert.Equal(new[] { "install.cmd " }, Setup("-s", 255));   // exit code -1
 
             File.Delete(log);
             var psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(app, "setup.exe") + "\"") { UseShellExecute = false, WorkingDirectory = app };

@@ -28,8 +28,13 @@ namespace System.Management
         public string QueryString { get; private set; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
+        // nothing of WMI's to release here
+        public void Dispose()
+        {
+        }
+
         static readonly Regex select = new Regex(@"^\s*select\s+\*\s+from\s+(\w+)(?:\s+where\s+(\w+)\s*=\s*'([^']*)')?\s*$", RegexOptions.IgnoreCase);
 
         readonly ObjectQuery query;
@@ -60,8 +65,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
+        // nothing of WMI's to release here
+        public void Dispose()
+        {
+        }
+
         readonly List<ManagementObject> objects;
 
         internal ManagementObjectCollection(List<ManagementObject> objects)
@@ -75,8 +85,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
+        // nothing of WMI's to release here
+        public void Dispose()
+        {
+        }
+
         internal ManagementObject(XmlElement instance)
         {
             Properties = new PropertyDataCollection(instance);

@@ -37,6 +37,7 @@ namespace setup
                     exitCode = runMainInstall("-s");
                 else
                     exitCode = runMainInstall("");
+                Environment.ExitCode = exitCode;
 
                 int majVersion = Environment.OSVersion.Version.Major;
                 if (majVersion >= 6)
@@ -45,7 +46,12 @@ namespace setup
                     setUUID();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                if (!isSilentMode)
+                    MessageBox.Show("Error: " + ex.Message);
+                Environment.ExitCode = -1;
+            }
         }
 
         //Run the main install process
@@ -116,6 +122,7 @@ namespace setup
                     return false;
 
                 String strPath = (String)ceeKey.GetValue("CeePath", "");
+                ceeKey.Close();
                 if (strPath != "")
                 {
                     Version version = new Version(FileVersionInfo.GetVersionInfo(strPath).FileVersion);
@@ -157,7 +164,7 @@ namespace setup
         //Is 64 bit flag
         internal static bool is64BitSystem()
         {
-            if (File.Exists(@"c:\windows\SysWOW64\rundll32.exe"))
+            if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\SysWOW64\rundll32.exe"))
             {
                 return true;
             }
@@ -169,9 +176,13 @@ namespace setup
         internal static void setUUID()
         {
             String uuid = getUUID();
+            if (uuid == "")
+                return;
             if (is64BitSystem())
-                Registry.LocalMachine.CreateSubKey(@"Software\" + set64BitPath() + @"MellaDor\System Properties").SetValue("UUID", uuid);
-            Registry.LocalMachine.CreateSubKey(@"Software\MellaDor\System Properties").SetValue("UUID", uuid);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\" + set64BitPath() + @"MellaDor\System Properties"))
+                    key.SetValue("UUID", uuid);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\MellaDor\System Properties"))
+                key.SetValue("UUID", uuid);
         }
 
         //Preform a WMI to return an output
@@ -181,9 +192,8 @@ namespace setup
             {
                 ManagementScope scope = new ManagementScope(@"\\localhost\root\" + nSpace);
                 ObjectQuery objQuery = new ObjectQuery(query);
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, objQuery);
-                ManagementObjectCollection result = searcher.Get();
-                return result;
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, objQuery))
+                    return searcher.Get();
             }
             catch
             {
@@ -198,11 +208,12 @@ namespace setup
 
             try
             {
-                ManagementObjectCollection result = wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct");
-                foreach (ManagementObject queryObj in result)
-                {
-                    strUUID = queryObj["UUID"].ToString();
-                }
+                using (ManagementObjectCollection result = wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct"))
+                    foreach (ManagementObject queryObj in result)
+                    {
+                        using (queryObj)
+                            strUUID = queryObj["UUID"].ToString();
+                    }
             }
             catch
             { }

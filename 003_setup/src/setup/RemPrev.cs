@@ -145,12 +145,20 @@ namespace setup
                 {
                     Process proc = new Process();
                     String[] strResult = strUninstallString.Split('"');
+                    if (strResult.Length == 1)
+                    {
+                        // Not quoted: the program ends at the first space
+                        strUninstallString = strUninstallString.Trim();
+                        int iEnd = strUninstallString.IndexOf(' ');
+                        strUninstallString = "\"" + strUninstallString.Insert(iEnd < 0 ? strUninstallString.Length : iEnd, "\"");
+                        strResult = strUninstallString.Split('"');
+                    }
                     if (strResult.Length > 0)
                     {
                         proc.StartInfo.FileName = strResult[1];
                         if (strResult.Length > 2)
                         {
-                            proc.StartInfo.Arguments = strUninstallString.Substring(strUninstallString.IndexOf(strResult[2]));
+                            proc.StartInfo.Arguments = strUninstallString.Substring(strResult[0].Length + strResult[1].Length + 2);
                         }
                         proc.StartInfo.CreateNoWindow = true;
 
@@ -201,7 +209,8 @@ namespace setup
         {
             try
             {
-                return (String)Registry.LocalMachine.OpenSubKey(@"Software\"+set64BitPath()+@"MellaDor\HPActiveSupport\HPSF\Diags").GetValue("HPSFPath");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\"+set64BitPath()+@"MellaDor\HPActiveSupport\HPSF\Diags"))
+                    return (String)key.GetValue("HPSFPath");
             }
             catch
             {
@@ -227,7 +236,7 @@ namespace setup
                 reader.Close();
 
                 XmlNode nodeCurrentLang = doc.SelectSingleNode("HPSF_LOCALIZE/" + strCurrentLanguage + "/Instal_removing"); //See if node has the selected language
-                XmlNode nodeEng = doc.SelectSingleNode("messages/en-US/Instal_removing");
+                XmlNode nodeEng = doc.SelectSingleNode("HPSF_LOCALIZE/en-US/Instal_removing");
 
                 strMessage = nodeCurrentLang != null ? nodeCurrentLang.InnerText : nodeEng.InnerText;
             }
@@ -358,7 +367,8 @@ namespace setup
         {
             try
             {
-                return (String)(Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPHC").GetValue("test_lang", (object) "False"));
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPHC"))
+                    return (String)(key.GetValue("test_lang", (object) "False"));
             }
             catch
             {
