@@ -60,6 +60,7 @@ namespace fenmeto
             RegistryKey hkcu = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\MellaDor\FendeFen");
             string progress = (string)hkcu.GetValue("Progress");
             string timeRemaining = (string)hkcu.GetValue("TimeRemaining");
+            hkcu.Close();
             if (progress != "0")
             {
                 SetProgCallback spc = new SetProgCallback(setProgress);
@@ -103,6 +104,7 @@ namespace fenmeto
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, stc, timeRemaining);
                 }
             }
+            hkcu.Close();
         }
 
         //---------------------------------------------------------------------
@@ -114,6 +116,7 @@ namespace fenmeto
             watcher.EnableRaisingEvents = true;
             watcher.Changed += new FileSystemEventHandler(fw_Changed);
             watcher.Created += new FileSystemEventHandler(fw_Created);
+            watchers.Add(watcher);
         }
 
         //---------------------------------------------------------------------
@@ -146,23 +149,37 @@ namespace fenmeto
             try
             {
                 XmlDocument doc = new XmlDocument();
-                doc.Load(path);
+                for (int attempt = 1; ; attempt++)
+                {
+                    // the test may still hold the file it has just changed
+                    try
+                    {
+                        doc.Load(path);
+                        break;
+                    }
+                    catch (IOException)
+                    {
+                        if (attempt == 10)
+                            throw;
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
 
                 XmlNode testRun = doc.SelectSingleNode("/mellaNia/runTest");
-                if (testRun.InnerText != null && (Convert.ToInt32(testRun.InnerText) == 1))
+                if (testRun != null && (Convert.ToInt32(testRun.InnerText) == 1))
                 {
                     SetTextCallback stc = new SetTextCallback(setTestRunning);
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, stc);
                 }
-                else if (testRun.InnerText != null && (Convert.ToInt32(testRun.InnerText) == 0))
+                else if (testRun != null && (Convert.ToInt32(testRun.InnerText) == 0))
                 {
                     XmlNode testStatus = doc.SelectSingleNode("/mellaNia/testResult");
-                    if (testStatus.InnerText != null && (Convert.ToInt32(testStatus.InnerText) == 1))
+                    if (testStatus != null && (Convert.ToInt32(testStatus.InnerText) == 1))
                     {
                         SetTextCallback terr = new SetTextCallback(setTestFailed);
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, terr);
                     }
-                    else if (testStatus.InnerText != null && (Convert.ToInt32(testStatus.InnerText) == 0))
+                    else if (testStatus != null && (Convert.ToInt32(testStatus.InnerText) == 0))
                     {
                         SetTextCallback tpass = new SetTextCallback(setTestPassed);
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, tpass);
@@ -170,7 +187,7 @@ namespace fenmeto
                     XmlNode description = doc.SelectSingleNode("/mellaNia/testResultDescription");
                     XmlNode description2 = doc.SelectSingleNode("/mellaNia/testResultDescription2");
 
-                    if (description.InnerText != null)
+                    if (description != null)
                     {
                         string d = description.InnerText;
                         string d2 = (description2 != null) ? description2.InnerText : "";
@@ -181,7 +198,7 @@ namespace fenmeto
                 XmlNodeList links = doc.SelectNodes("/mellaNia/link");
                 foreach (XmlNode link in links)
                 {
-                    int index = link.SelectSingleNode("index").InnerText != null ? Convert.ToInt32(link.SelectSingleNode("index").InnerText) : -1;
+                    int index = link.SelectSingleNode("index") != null ? Convert.ToInt32(link.SelectSingleNode("index").InnerText) : -1;
                     string description = link.SelectSingleNode("linkText").InnerText;
                     string redirect = link.SelectSingleNode("linkRedirect").InnerText;
                     SetLinkCallback Ldc = new SetLinkCallback(setLink);
@@ -191,11 +208,11 @@ namespace fenmeto
                 XmlNode helpRedirectXml = doc.SelectSingleNode("/mellaNia/helpFilePath");
                 XmlNode helpTopic = doc.SelectSingleNode("/mellaNia/helpTopicID");
 
-                if (helpRedirectXml.InnerText != null)
+                if (helpRedirectXml != null)
                 {
                     this.helpRedirect = helpRedirectXml.InnerText;
                 }
-                if (helpTopic.InnerText != null)
+                if (helpTopic != null)
                 {
                     this.helpTopicID = helpTopic.InnerText;
                 }
@@ -214,25 +231,25 @@ namespace fenmeto
                 doc.Load(path);
 
                 XmlNode title = doc.SelectSingleNode("/mellaNia/title");
-                if (title.InnerText != null)
+                if (title != null)
                 {
                     SetTitleCallback spc = new SetTitleCallback(setTitle);
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, spc, title.InnerText);
                 }
                 XmlNode refresh = doc.SelectSingleNode("/mellaNia/refreshVisible");
-                if (refresh.InnerText != null)
+                if (refresh != null)
                 {
                     SetButtonCallback sbc = new SetButtonCallback(setRefreshVisibility);
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, sbc, refresh.InnerText);
                 }
                 XmlNode help = doc.SelectSingleNode("/mellaNia/helpVisible");
-                if (help.InnerText != null)
+                if (help != null)
                 {
                     SetButtonCallback sbc = new SetButtonCallback(setHelpVisibility);
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, sbc, help.InnerText);
                 }
                 XmlNode feedback = doc.SelectSingleNode("/mellaNia/feedbackVisible");
-                if (feedback.InnerText != null)
+                if (feedback != null)
                 {
                     SetButtonCallback sbc = new SetButtonCallback(setFeedbackVisibility);
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, sbc, feedback.InnerText);
@@ -410,6 +427,8 @@ namespace fenmeto
             try
             {
                 ts = ts.Subtract(new TimeSpan(0, 0, 1));
+                if (ts < TimeSpan.Zero)
+                    ts = TimeSpan.Zero;
                 lblTimeRemaining.Text = HCSettings.getResourceTranslation("strTimeRemaining") + ": " + String.Format("{0:00}", ts.Hours) + ":" + String.Format("{0:00}", ts.Minutes) + ":" + String.Format("{0:00}", ts.Seconds);
                 if (ts.Hours == 0 && ts.Minutes == 0 && ts.Seconds == 0)
                 {
@@ -626,6 +645,7 @@ namespace fenmeto
             Process p = new Process();
             p.StartInfo = startInfo;
             p.Start();
+            p.Dispose();
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
@@ -668,6 +688,7 @@ namespace fenmeto
                 Process p = new Process();
                 p.StartInfo = startInfo;
                 p.Start();
+                p.Dispose();
             }
             catch { }
         }
@@ -693,6 +714,7 @@ namespace fenmeto
                 Process p = new Process();
                 p.StartInfo = startInfo;
                 p.Start();
+                p.Dispose();
             }
             catch { }
         }
@@ -700,8 +722,9 @@ namespace fenmeto
         private void initializeRegistry()
         {
             RegistryKey hkcu = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\MellaDor\FendeFen");
-            hkcu.DeleteValue("Progress");
-            hkcu.DeleteValue("TimeRemaining");
+            hkcu.DeleteValue("Progress", false);
+            hkcu.DeleteValue("TimeRemaining", false);
+            hkcu.Close();
         }
 
         //---------------------------------------------------------------------
