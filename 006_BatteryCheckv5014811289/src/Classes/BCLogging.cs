@@ -265,7 +265,7 @@ namespace PRITEVEL
             xSessionInfoRoot.AppendChild(xSessionInfoLaunchPoint);
 
             //add current date as a string
-            DateTime curDate = getCurrentDate();
+            DateTime curDate = getCurrentDate().ToUniversalTime();
 
             XmlElement xSessionInfoStart = xDoc.CreateElement("attribute");
             xSessionInfoStart.SetAttribute("name", "start");
@@ -396,7 +396,7 @@ namespace PRITEVEL
                     case "sk":
                         return "sk-SK";
                     case "sl":
-                        return "sl-SL";
+                        return "sl-SI";
                     case "sr":
                         return "sr-BA";
                     case "zh":

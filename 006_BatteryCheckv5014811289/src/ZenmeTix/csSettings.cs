@@ -510,6 +510,8 @@ namespace PRITEVEL
             get
             {
                 RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey ( "Software\\" + set64BitPath ( ) + "MellaDor\\PRITEVEL" );
+                if ( key == null )
+                    return "undefined";
                 string retValue = ( string ) key.GetValue ( "Frequency", "undefined" );
 
                 //this shouldn't happen, but if the key exists but is blank, we don't want to discover the
@@ -716,7 +718,7 @@ namespace PRITEVEL
                 {
                     //begin pavilion hack
                     pNumber = mo [ "SKUNumber" ] != null ? mo [ "SKUNumber" ].ToString() : ""; //check if SKUNumber exists
-                    if ( pNumber == "" ) //(null not allowed bc setter is below), no specific sysnum in registry (pav p4 model): prim model num listed as sys name in brackets
+                    if ( pNumber == "" && mo [ "Name" ].ToString ( ).IndexOf ( "(" ) != -1 ) //(null not allowed bc setter is below), no specific sysnum in registry (pav p4 model): prim model num listed as sys name in brackets
                     {
                         String pProdNum = mo [ "Name" ].ToString ( );  //retrieve basic win32 sys info
                         String pProd = pProdNum.Substring ( pProdNum.IndexOf ( "(" ) + 1 );
@@ -966,7 +968,7 @@ namespace PRITEVEL
                 data.FullChargeCapicity = res.fullChargeCapacity;
                 data.Instance = res.deviceInstance.ToString ( );
                 data.InWarranty = inWarranty ( res ).ToString ( );
-                if ( res.serialNumber == "" )
+                if ( String.IsNullOrEmpty ( res.serialNumber ) )
                 {
                     data.ManufactureDate = "NA";
                 }
@@ -976,9 +978,13 @@ namespace PRITEVEL
                 }
                 data.MaxError = res.maxError;
                 data.RemainingCapacity = res.remainingCapacity;
-                if ( res.serialNumber == "" )
+                if ( String.IsNullOrEmpty ( res.serialNumber ) )
                 {
                     data.SatId = "NA";
+                }
+                else if ( res.serialNumber.IndexOf ( " " ) == -1 )
+                {
+                    data.SatId = res.serialNumber;
                 }
                 else
                 {
@@ -1019,7 +1025,7 @@ namespace PRITEVEL
                 data.FullChargeCapicity = res.fullChargeCapacity;
                 data.Instance = res.deviceInstance.ToString ( );
                 data.InWarranty = inWarranty ( res ).ToString ( );
-                if ( res.serialNumber == "" )
+                if ( String.IsNullOrEmpty ( res.serialNumber ) )
                 {
                     data.ManufactureDate = "NA";
                 }
@@ -1029,9 +1035,13 @@ namespace PRITEVEL
                 }
                 data.MaxError = res.maxError;
                 data.RemainingCapacity = res.remainingCapacity;
-                if ( res.serialNumber == "" )
+                if ( String.IsNullOrEmpty ( res.serialNumber ) )
                 {
                     data.SatId = "NA";
+                }
+                else if ( res.serialNumber.IndexOf ( " " ) == -1 )
+                {
+                    data.SatId = res.serialNumber;
                 }
                 else
                 {
@@ -1286,6 +1296,7 @@ namespace PRITEVEL
                 case CALIBRATE_NO_AC:
                 case CALIBRATE_MUTLI_BATTERY:
                 case CALIBRATE_TEMP:
+                case CALIBRATE_DEEP_DISCHARGE:
                     return getResourceTranslation ( "strMsgCalibrate" );
 
                 case VERY_WEAK:
@@ -1361,7 +1372,7 @@ namespace PRITEVEL
                     "SerialNumber=" + res.serialNumber + "," +
                     "Source=1," +
                     "Table=0," +
-                    "SubTable=0";
+                    "SubTable=" + res.deviceInstance.ToString ( );
 
                 return appProp;
             }

@@ -55,6 +55,9 @@ namespace PRITEVEL
                     testProcess.StartInfo = startInfo;
                     testProcess.Start();
                     finished = testProcess.WaitForExit(60000);
+                    if (!finished)
+                        testProcess.Kill();
+                    testProcess.Dispose();
                     attempt++;
                 }
             }
