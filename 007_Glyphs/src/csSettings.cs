@@ -20,20 +20,29 @@ namespace XmlViewerHPSFv2
             }
             set
             {
-                csSettings.filefound = false;
+                csSettings.filefound = value;
             }
         }
 
         internal string getMainAppPath()
         {
-           return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport").GetValue("Path"));
+            try
+            {
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport"))
+                    return ((string)key.GetValue("Path"));
+            }
+            catch
+            {
+                return "";
+            }
         }
 
         internal string getAppPath()
         {
             try
             {
-                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPSF\\Diags").GetValue("HPSFPath")); 
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPSF\\Diags"))
+                    return ((string)key.GetValue("HPSFPath"));
             }
             catch
             {
@@ -208,7 +217,8 @@ namespace XmlViewerHPSFv2
         {
             try
             {
-                return ((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPHC").GetValue("test_lang", "False"));
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + this.set64BitPath() + "MellaDor\\HPActiveSupport\\HPHC"))
+                    return ((string)key.GetValue("test_lang", "False"));
             }
             catch
             {

@@ -556,7 +556,7 @@ namespace XmlViewerHPSFv2
                     {
                         mw.MAMLContent.Children.Add(currentList);
                     }
-                    if (data.Attributes["class"].Value == "ordered")
+                    if (data.Attributes["class"] != null && data.Attributes["class"].Value == "ordered")
                     {
                         orderedList = true;
                         stepIndex = 0;
@@ -592,6 +592,7 @@ namespace XmlViewerHPSFv2
                 case TABLEID:
                     currentTable = new MAMLTable();
                     currentTableRow = -1;
+                    currentTableColumn = -1;
                     if (inExpander == true)
                     {
                         currentExpander.MAMLAnswer.Children.Add(currentTable);
@@ -804,9 +805,8 @@ namespace XmlViewerHPSFv2
             {
                 if (text.ToLower().Contains("%" + key.ToLower() + "%"))
                 {
-                    text = text.Replace("%", "");
-                    int index = text.ToLower().IndexOf(key.ToLower());
-                    text = text.Substring(0, index) + variables[key] + text.Substring(index + key.Length);
+                    int index = text.ToLower().IndexOf("%" + key.ToLower() + "%");
+                    text = text.Substring(0, index) + variables[key] + text.Substring(index + key.Length + 2);
                 }
             }
             return text;
