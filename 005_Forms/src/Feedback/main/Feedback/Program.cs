@@ -137,7 +137,12 @@ namespace Feedback
             try
             {
                 RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPHC");
+                if (regKey == null)
+                {
+                    return Program.getCurrentLanguage();
+                }
                 object value = regKey.GetValue("Lang");
+                regKey.Close();
                 //check if exists
                 if (value == null)
                 {
@@ -239,9 +244,12 @@ namespace Feedback
             try
             {
                 string result = "";
-                if (Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Velvito-Calmelix\\HPActiveSupport") != null && Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Velvito-Calmelix\\HPActiveSupport").GetValue("Version", null) != null)
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Velvito-Calmelix\\HPActiveSupport"))
                 {
-                    result = "Wow6432Node\\";
+                    if (regKey != null && regKey.GetValue("Version", null) != null)
+                    {
+                        result = "Wow6432Node\\";
+                    }
                 }
                 return result;
             }
