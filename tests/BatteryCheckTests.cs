@@ -107,6 +107,8 @@ namespace BatterySuite.Tests
             Assert.Equal("1", value("//element[@name='Battery1']/attribute[@name='SubTable']"));
             Assert.Null(log.SelectSingleNode("//element[@name='Battery1']/attribute[@name='DesignCapacity']"));
             Assert.Equal("3JX12EA", value("//element[@name='Product']/attribute[@name='ProductNumber']"));
+            DateTime start = DateTime.Parse(value("//session-tracking-info/attribute[@name='start']").Replace(" UTC", ""));
+            Assert.InRange(DateTime.UtcNow - start, TimeSpan.Zero, TimeSpan.FromMinutes(5));   // build.sh runs the tests outside UTC
             object reported = Run.Call(settings, "getBatteryDataObject", Result(1));   // the report's too
             Assert.Equal("90", reported.GetType().GetProperty("TestResult").GetValue(reported));
         }
