@@ -278,9 +278,9 @@ namespace Feedback
             try
             {
                 //path of the version dll
-                string ocaInfo = getAppPath() + "\\HPSFVersion.dll";
-                FileVersionInfo fileUtility = FileVersionInfo.GetVersionInfo(ocaInfo);
-                return fileUtility.FileVersion;
+                string versionDll = getAppPath() + "\\HPSFVersion.dll";
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(versionDll);
+                return versionInfo.FileVersion;
             }
             catch
             {

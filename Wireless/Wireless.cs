@@ -387,11 +387,11 @@ namespace Wireless
                                                                     wlanDevInfoObj.DeviceManagerState = sDeviceManagerNotAvailable;
                                                                     XmlNodeList nodelistState = OneOfChildeNodes.ChildNodes;
 
-                                                                    foreach (XmlNode akcnode in nodelistState)
+                                                                    foreach (XmlNode nodeState in nodelistState)
                                                                     {
-                                                                        if (akcnode.Name == sDeviceManagerNode)
+                                                                        if (nodeState.Name == sDeviceManagerNode)
                                                                         {
-                                                                            XmlNode dmnode = akcnode.FirstChild;
+                                                                            XmlNode dmnode = nodeState.FirstChild;
 
                                                                             foreach (XmlNode simplenode in dmnode.ChildNodes)
                                                                             {
@@ -535,7 +535,7 @@ namespace Wireless
         {
 
             m_wirelesslog.TraceInMessage("Wireless.exe", "isValidDevice", "Started");
-            bool validDevice = false; ;//invalid
+            bool validDevice = false; //invalid
 
             enReturnCode ret = enReturnCode.MESSAGE_UNKNOWN_CASL_ERROR;
 

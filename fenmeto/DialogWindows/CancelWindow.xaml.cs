@@ -45,10 +45,10 @@ namespace fenmeto.DialogWindows
         private void watchFile()
         {
             string tempPath = Environment.GetEnvironmentVariable("temp");
-            string dordalioPath = tempPath + @"\HPSADiags\";
+            string diagsPath = tempPath + @"\HPSADiags\";
 
-            Directory.CreateDirectory(dordalioPath);
-            fw = new FileSystemWatcher(dordalioPath, "*.txt");
+            Directory.CreateDirectory(diagsPath);
+            fw = new FileSystemWatcher(diagsPath, "*.txt");
             fw.EnableRaisingEvents = true;
             fw.Created += new FileSystemEventHandler(fw_Created);
         }
@@ -58,9 +58,9 @@ namespace fenmeto.DialogWindows
             if (e.Name == "cancelUI.txt")
             {
                 string tempPath = Environment.GetEnvironmentVariable("temp");
-                string dordalioPath = tempPath + @"\HPSADiags\";
+                string diagsPath = tempPath + @"\HPSADiags\";
                 System.Threading.Thread.Sleep(50);
-                File.Delete(dordalioPath + "cancelUI.txt");
+                File.Delete(diagsPath + "cancelUI.txt");
                 Environment.Exit(0);
             }
         }
@@ -68,11 +68,11 @@ namespace fenmeto.DialogWindows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string tempPath = Environment.GetEnvironmentVariable("temp");
-            string dordalioPath = tempPath + @"\HPSADiags\";
+            string diagsPath = tempPath + @"\HPSADiags\";
 
-            if (File.Exists(dordalioPath + "cancelUI.txt"))
+            if (File.Exists(diagsPath + "cancelUI.txt"))
             {
-                File.Delete(dordalioPath + "cancelUI.txt");
+                File.Delete(diagsPath + "cancelUI.txt");
                 Environment.Exit(0);
                 return;
             }
