@@ -660,7 +660,7 @@ namespace BatteryTest
             public UInt32 Input;
         }
 
-        private hpCasl.enReturnCode SetBatteryChargeState(byte BatteryIndex, Program.ChargeControl ChargeState)
+        private hpCasl.enReturnCode SetBatteryChargeState(byte BatteryIndex, ChargeControl ChargeState)
         {
             hpCasl.enReturnCode csRC;
 
@@ -1147,7 +1147,7 @@ namespace BatteryTest
 
                     if (CDM_Mode == true)
                     {
-                        CDM_EndTest((int)1);
+                        CDM_EndTest(1);
                     }
 
                     WriteRegistryKey("HPBatteryTest", "State", Convert.ToUInt32(ChargeTestStates.InitialState));
@@ -1175,11 +1175,11 @@ namespace BatteryTest
 
                     if (CDM_Mode == true)
                     {
-                        CDM_EndTest((int)1);
+                        CDM_EndTest(1);
                     }
 
                     WriteRegistryKey("HPBatteryTest", "State", Convert.ToUInt32(CurrentState));
-                    WriteRegistryKey("HPBatteryTest", "CycleCount", (UInt32)(CyclesRemaining));
+                    WriteRegistryKey("HPBatteryTest", "CycleCount", CyclesRemaining);
 
                     Environment.Exit(0);
                 }                
@@ -1981,14 +1981,14 @@ namespace BatteryTest
             {
                 if (BT.CDM_Mode == true)
                 {
-                    CDM_EndTest((int)1);
+                    CDM_EndTest(1);
                 }
             }
             else
             {
                 if (BT.CDM_Mode == true)
                 {
-                    CDM_EndTest((int)0);
+                    CDM_EndTest(0);
                 }
             }
 

@@ -123,7 +123,7 @@ namespace Feedback
         {
             try
             {
-                string productLine = Program.getProductLine();
+                string productLine = getProductLine();
                 return productLine.Substring(9, 2);
             }
             catch
@@ -139,14 +139,14 @@ namespace Feedback
                 RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPHC");
                 if (regKey == null)
                 {
-                    return Program.getCurrentLanguage();
+                    return getCurrentLanguage();
                 }
                 object value = regKey.GetValue("Lang");
                 regKey.Close();
                 //check if exists
                 if (value == null)
                 {
-                    return Program.getCurrentLanguage();
+                    return getCurrentLanguage();
                 }
                 return (string)value;
             }
@@ -230,8 +230,7 @@ namespace Feedback
             try
             {
                 RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport");
-                object value = regKey.GetValue("ProductLine");
-                return (string)value;
+                return (string)regKey.GetValue("ProductLine");
             }
             catch
             {
@@ -264,8 +263,7 @@ namespace Feedback
             try
             {
                 RegistryKey regKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Assistance\\Client\\1.0\\Namespaces\\OEM");
-                object value = regKey.GetValue("Version");
-                return (string)value;
+                return (string)regKey.GetValue("Version");
             }
             catch
             {
@@ -313,8 +311,7 @@ namespace Feedback
                 ManagementScope scope = new ManagementScope("\\\\localhost\\root\\" + nSpace);
                 ObjectQuery q = new ObjectQuery(query);
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, q);
-                ManagementObjectCollection coll = searcher.Get();
-                return coll;
+                return searcher.Get();
             }
             catch
             {
@@ -435,7 +432,7 @@ namespace Feedback
             try
             {
                 string regDir = "Software\\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPSF\\Diags";
-                return (string)(Registry.LocalMachine.OpenSubKey(regDir)).GetValue("HPSFPath");
+                return (string)Registry.LocalMachine.OpenSubKey(regDir).GetValue("HPSFPath");
             }
             catch
             {

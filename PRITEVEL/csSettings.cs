@@ -128,8 +128,7 @@ namespace PRITEVEL
             try
             {
                 RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey ( "Software\\" + set64BitPath ( ) + "MellaDor\\HPActiveSupport\\HPSF\\Diags" );
-                string path = ( string ) key.GetValue ( "HPSFPath" );
-                return path;
+                return ( string ) key.GetValue ( "HPSFPath" );
             }
             catch ( Exception )
             {
@@ -188,7 +187,6 @@ namespace PRITEVEL
 
             try
             {
-                Thread worker = Thread.CurrentThread;
                 string cultName = CultureInfo.CurrentUICulture.Name.ToLower ( );
                 return getCultName ( cultName );
             }
@@ -295,7 +293,7 @@ namespace PRITEVEL
                 // But these paired items are not grouped together in the xml file.  Instead, the tags
                 // are separated so that we have different sets of variables and sets of properties.
                 //
-                PRITEVEL.BCResults res;
+                BCResults res;
 
                 foreach ( XmlNode node in nodes )
                 {
@@ -665,8 +663,7 @@ namespace PRITEVEL
                 ManagementScope wmiKey = new ManagementScope ( "\\\\localhost\\root\\" + nSpace );
                 ObjectQuery objQuery = new ObjectQuery ( query );
                 ManagementObjectSearcher objSearcher = new ManagementObjectSearcher ( wmiKey, objQuery );
-                ManagementObjectCollection queryCollection = objSearcher.Get ( );
-                return queryCollection;
+                return objSearcher.Get ( );
             }
 
             catch
@@ -1179,7 +1176,7 @@ namespace PRITEVEL
             else
             {
                 HPWarranty warranty = new HPWarranty ( );
-                wid.AppendChild ( doc.CreateTextNode ( warranty.getWarrantyID ( ( ushort ) 1537, ( ushort ) WarrantyStartDate.Year, ( ushort ) WarrantyStartDate.Month, ( ushort ) WarrantyStartDate.Day ) ) );
+                wid.AppendChild ( doc.CreateTextNode ( warranty.getWarrantyID ( 1537, ( ushort ) WarrantyStartDate.Year, ( ushort ) WarrantyStartDate.Month, ( ushort ) WarrantyStartDate.Day ) ) );
             }
             String apiString = getAPIPropertiesString ( res );
             if ( apiString == null )
@@ -1385,9 +1382,7 @@ namespace PRITEVEL
         internal string getHPDOMPath ( )
         {
             RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey ( "Software\\" + set64BitPath ( ) + "MellaDor\\HPActiveSupport\\HPDOM" );
-            object path = key.GetValue ( "Path" );
-            string realPath = ( string ) path;
-            return realPath;
+            return ( string ) key.GetValue ( "Path" );
         }
 
         internal void deleteTestFile ( )

@@ -16,11 +16,11 @@ namespace XmlViewerHPSFv2
         {
             get
             {
-                return csSettings.filefound;
+                return filefound;
             }
             set
             {
-                csSettings.filefound = value;
+                filefound = value;
             }
         }
 
@@ -127,8 +127,7 @@ namespace XmlViewerHPSFv2
 
         internal bool is64Bit()
         {
-            int i = IntPtr.Size;
-            return (i == 8);
+            return IntPtr.Size == 8;
         }
 
         public string getImagePath(string sImage)
@@ -202,7 +201,7 @@ namespace XmlViewerHPSFv2
            
            try
            {
-               String strName = ((System.Globalization.CultureInfo)System.Globalization.CultureInfo.CurrentUICulture).Name.ToLower();
+               String strName = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
                return this.getCultName(strName);
 
             }
@@ -296,7 +295,7 @@ namespace XmlViewerHPSFv2
             try
             {
                
-                string strParms = "/T " + ((int)type).GetHashCode().ToString() + " /L " + ((CustomerFeedbackLaunchPoint)launch).ToString();
+                string strParms = "/T " + ((int)type).ToString() + " /L " + launch.ToString();
                 if (!String.IsNullOrEmpty(context))
                 {
                     strParms += " /C \"" + context.Replace("\"", "").TrimEnd('\\') + "\"";

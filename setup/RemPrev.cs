@@ -368,7 +368,7 @@ namespace setup
             try
             {
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPHC"))
-                    return (String)(key.GetValue("test_lang", (object) "False"));
+                    return (String)key.GetValue("test_lang", "False");
             }
             catch
             {
