@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// Windows' user32 monitor calls and structures behind the WM_GETMINMAXINFO handling of the
-/// borderless windows; shared by the help viewer (007) and fenmeto (004).
+/// borderless windows; shared by the help viewer and fenmeto.
 /// </summary>
 internal static class Win32
 {

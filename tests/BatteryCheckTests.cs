@@ -36,7 +36,7 @@ namespace BatterySuite.Tests
         }
     }
 
-    // Battery Check (006) is WPF: what of it runs under Mono without WPF types is tested here.
+    // Battery Check is WPF: what of it runs under Mono without WPF types is tested here.
     [Collection("Battery.xml")]
     public class BatteryCheckTests : IClassFixture<BatteryXmlFromBatteryTest>
     {

@@ -15,7 +15,7 @@ namespace BatterySuite.Tests
     {
     }
 
-    // The viewer (007) and fenmeto (004) are WPF: their feedback parts that run without WPF types are tested here,
+    // The viewer and fenmeto are WPF: their feedback parts that run without WPF types are tested here,
     // in this process, with ProgramFiles pointed at a folder of the test's own.
     [Collection("Process environment")]
     public class FeedbackJoinTests : IDisposable
