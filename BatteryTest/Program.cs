@@ -322,8 +322,7 @@ namespace BatteryTest
                 PropertyDataCollection properties = baseboardObj.Properties;
                 if (properties["Product"].Value != null)
                 {
-                    String productId = properties["Product"].Value.ToString();
-                    return productId;
+                    return properties["Product"].Value.ToString();
                 }
             }
 
@@ -1276,7 +1275,7 @@ namespace BatteryTest
                 ReadRegistryKey("HPBatteryTest", "State", out Data);
                 if (Data != null)
                 {
-                    CurrentState = (ChargeTestStates)(byte)Convert.ToUInt32(Data);
+                    CurrentState = (ChargeTestStates)Convert.ToUInt32(Data);
 
                     ReadRegistryKey("HPBatteryTest", "CycleCount", out Data);
                     CyclesRemaining = Convert.ToUInt32(Data);

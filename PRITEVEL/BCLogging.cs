@@ -456,8 +456,7 @@ namespace PRITEVEL
         //take date now
         public static DateTime getCurrentDate()
         {
-            DateTime curDate = Convert.ToDateTime(DateTime.Now, new System.Globalization.CultureInfo("en-US", true));
-            return curDate;
+            return Convert.ToDateTime(DateTime.Now, new System.Globalization.CultureInfo("en-US", true));
         }
         //get date time stamp for log file name
         public static string getDateTimeStamp()

@@ -632,8 +632,7 @@ namespace XmlViewerHPSFv2
 
         private MAMLPara getParaControl()
         {
-            MAMLPara tempPara = new MAMLPara();
-            return tempPara;
+            return new MAMLPara();
         }
 
         private MAMLPara parseInlines(MAMLPara para, XmlNode data)
@@ -664,8 +663,7 @@ namespace XmlViewerHPSFv2
                 }
                 else if (inlineNode.Name == "embedObject")
                 {
-                    InlineUIContainer embdObj = getInlineImage(inlineNode);
-                    para.paraText.Inlines.Add(embdObj);
+                    para.paraText.Inlines.Add(getInlineImage(inlineNode));
                 }
                 else if (inlineNode.Name == "newTerm")
                 {
@@ -735,8 +733,7 @@ namespace XmlViewerHPSFv2
             bmp.EndInit();
             newImage.Width = bmp.Width;
             newImage.Source = bmp;
-            InlineUIContainer container = new InlineUIContainer(newImage);
-            return container;
+            return new InlineUIContainer(newImage);
         }
 
         private string trim(string text)
@@ -833,8 +830,7 @@ namespace XmlViewerHPSFv2
 
         private MAMLAccordion getExpanderControl()
         {
-            MAMLAccordion tempExpander = new MAMLAccordion();
-            return tempExpander;
+            return new MAMLAccordion();
         }
     }
 }
