@@ -428,13 +428,13 @@ namespace BatteryTest
 
         private bool GetSmartAdapterStatus()
         {
-            hpCasl.enReturnCode traRC;
+            hpCasl.enReturnCode csRC;
             uint Status;
 
             object Data;
 
-            traRC = hpCasl.Command.Get("SmartAdapter.Status", out Data);
-            if (traRC == hpCasl.enReturnCode.SUCCESS)
+            csRC = hpCasl.Command.Get("SmartAdapter.Status", out Data);
+            if (csRC == hpCasl.enReturnCode.SUCCESS)
             {
                 Status = Convert.ToUInt32(Data);
                 DebugPrint("Smart Adapter Status : " + Status);

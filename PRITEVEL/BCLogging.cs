@@ -88,7 +88,7 @@ namespace PRITEVEL
             XmlElement xSatId;
             XmlElement xManufactureDate;
             XmlElement xInWarranty;
-            XmlElement xCpNum;
+            XmlElement xCTNumber;
 
             //loop through each object batteryData[] and log information
             foreach (internalBatteryData data in dataset)
@@ -239,10 +239,10 @@ namespace PRITEVEL
                         xBatteryRoot.AppendChild(xInWarranty);
 
                         //Include cp number in the log file
-                        xCpNum = xDoc.CreateElement("attribute");
-                        xCpNum.SetAttribute("name", "CTNumber");
-                        setAttribute(xCpNum, data.CTNumber);
-                        xBatteryRoot.AppendChild(xCpNum);
+                        xCTNumber = xDoc.CreateElement("attribute");
+                        xCTNumber.SetAttribute("name", "CTNumber");
+                        setAttribute(xCTNumber, data.CTNumber);
+                        xBatteryRoot.AppendChild(xCTNumber);
                     }
                 }
             }
@@ -434,16 +434,16 @@ namespace PRITEVEL
             csSettings wmiObj = new csSettings();
             try
             {
-                ManagementObjectCollection hostname = wmiObj.wmiCall("wmi","Select * from MS_SystemInformation");
-                foreach (ManagementObject prop in hostname)
+                ManagementObjectCollection queryCollection = wmiObj.wmiCall("wmi","Select * from MS_SystemInformation");
+                foreach (ManagementObject mo in queryCollection)
                 {
-                    productNumber = prop["SystemSKU"].ToString();
-                    productName = prop["SystemProductName"].ToString();
+                    productNumber = mo["SystemSKU"].ToString();
+                    productName = mo["SystemProductName"].ToString();
                 }
-                hostname = wmiObj.wmiCall("cimv2", "Select * from Win32_BIOS");
-                foreach (ManagementObject prop in hostname)
+                queryCollection = wmiObj.wmiCall("cimv2", "Select * from Win32_BIOS");
+                foreach (ManagementObject mo in queryCollection)
                 {
-                    serialNumber = prop["SerialNumber"].ToString();
+                    serialNumber = mo["SerialNumber"].ToString();
                 }
             }
             catch

@@ -574,13 +574,13 @@ namespace PRITEVEL
         {
             try
             {
-                ProcessStartInfo compPanelInfo = new ProcessStartInfo ( );
-                compPanelInfo.FileName = getAppPath ( ) + "\\XMLViewerHPSF.exe";
-                compPanelInfo.Arguments = topicID + " " + path;
-                compPanelInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                Process compPanel = new Process ( );
-                compPanel.StartInfo = compPanelInfo;
-                compPanel.Start ( );
+                ProcessStartInfo viewerInfo = new ProcessStartInfo ( );
+                viewerInfo.FileName = getAppPath ( ) + "\\XMLViewerHPSF.exe";
+                viewerInfo.Arguments = topicID + " " + path;
+                viewerInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                Process viewer = new Process ( );
+                viewer.StartInfo = viewerInfo;
+                viewer.Start ( );
             }
             catch
             { }

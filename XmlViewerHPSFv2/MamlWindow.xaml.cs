@@ -225,7 +225,7 @@ namespace XmlViewerHPSFv2
         {
             switch (msg)
             {
-                case 0x0024:
+                case Win32.WM_GETMINMAXINFO:
                     WmGetMinMaxInfo(hwnd, lParam);
                     handled = true;
                     break;
@@ -239,13 +239,11 @@ namespace XmlViewerHPSFv2
 
             // Adjust the maximized size and position to fit the work area of the correct monitor
             System.IntPtr currentScreen = Win32.MonitorFromWindow(hwnd, MONITOR_DEFAULTTONEAREST);
-            System.IntPtr hmon = currentScreen;
-
-            if (hmon != System.IntPtr.Zero)
+            if (currentScreen != System.IntPtr.Zero)
             {
                 Win32.MONITORINFO monitorInfo = new Win32.MONITORINFO();
 
-                Win32.GetMonitorInfo(hmon, monitorInfo);
+                Win32.GetMonitorInfo(currentScreen, monitorInfo);
                 Win32.RECT rcWorkArea = monitorInfo.rcWork;
                 Win32.RECT rcMonitorArea = monitorInfo.rcMonitor;
                 mmi.ptMaxPosition.x = System.Math.Abs(rcWorkArea.Left - rcMonitorArea.Left);

@@ -214,10 +214,10 @@ namespace setup
             }
             catch
             {
-                String strIsInstalled = Environment.GetEnvironmentVariable("programfiles");
+                String strProgramFiles = Environment.GetEnvironmentVariable("programfiles");
                 if (is64Bit())
-                    strIsInstalled = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-                return strIsInstalled + @"\MellaDor\IXVEVO Support Framework\Resources";
+                    strProgramFiles = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+                return strProgramFiles + @"\MellaDor\IXVEVO Support Framework\Resources";
             }
         }
 
