@@ -19,12 +19,12 @@ namespace Feedback.Properties
         {
             get
             {
-                if (ReferenceEquals(Resources.resourceMan, null))
+                if (ReferenceEquals(resourceMan, null))
                 {
                     var resourceManager = new ResourceManager("Feedback.Properties.Resources", typeof(Resources).Assembly);
-                    Resources.resourceMan = resourceManager;
+                    resourceMan = resourceManager;
                 }
-                return Resources.resourceMan;
+                return resourceMan;
             }
         }
 
@@ -33,11 +33,11 @@ namespace Feedback.Properties
         {
             get
             {
-                return Resources.resourceCulture;
+                return resourceCulture;
             }
             set
             {
-                Resources.resourceCulture = value;
+                resourceCulture = value;
             }
         }
 

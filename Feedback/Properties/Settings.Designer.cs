@@ -10,7 +10,7 @@ namespace Feedback.Properties
         {
             get
             {
-                return Settings.defaultInstance;
+                return defaultInstance;
             }
         }
 
