@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Threading;
 using System.Globalization;
 using System.IO;
 using System.Xml;
