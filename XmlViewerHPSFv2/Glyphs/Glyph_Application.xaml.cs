@@ -9,14 +9,14 @@ namespace XmlViewerHPSFv2.Glyphs
 
     public string Color
     {
-      get => (string) this.GetValue(Glyph_Application.ColorProperty);
-      set => this.SetValue(Glyph_Application.ColorProperty, (object) value);
+      get => (string) this.GetValue(ColorProperty);
+      set => this.SetValue(ColorProperty, value);
     }
 
     public Glyph_Application()
     {
       this.InitializeComponent();
-      this.DataContext = (object) this;
+      this.DataContext = this;
     }
   }
 }

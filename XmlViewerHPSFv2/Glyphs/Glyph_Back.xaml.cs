@@ -9,14 +9,14 @@ namespace XmlViewerHPSFv2.Glyphs
 
     public string Color
     {
-      get => (string) this.GetValue(Glyph_Back.ColorProperty);
-      set => this.SetValue(Glyph_Back.ColorProperty, (object) value);
+      get => (string) this.GetValue(ColorProperty);
+      set => this.SetValue(ColorProperty, value);
     }
 
     public Glyph_Back()
     {
       this.InitializeComponent();
-      this.DataContext = (object) this;
+      this.DataContext = this;
     }
   }
 }

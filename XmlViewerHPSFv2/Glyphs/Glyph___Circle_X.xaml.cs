@@ -9,14 +9,14 @@ namespace XmlViewerHPSFv2.Glyphs
 
     public string Color
     {
-      get => (string) this.GetValue(Glyph___Circle_X.ColorProperty);
-      set => this.SetValue(Glyph___Circle_X.ColorProperty, (object) value);
+      get => (string) this.GetValue(ColorProperty);
+      set => this.SetValue(ColorProperty, value);
     }
 
     public Glyph___Circle_X()
     {
       this.InitializeComponent();
-      this.DataContext = (object) this;
+      this.DataContext = this;
     }
   }
 }
